@@ -55,7 +55,9 @@ public class ModelImageTargetBehaviour : ImageTargetBehaviour {
         if (state != State.Downloading) {
             gameObject.SetActive(false);
         }
-        transform.GetChild(0).gameObject.SetActive(false);
+        if (transform.childCount > 0) {
+            transform.GetChild(0).gameObject.SetActive(false);
+        }
         UIManager._instance.OnTargetLost();
     }
 

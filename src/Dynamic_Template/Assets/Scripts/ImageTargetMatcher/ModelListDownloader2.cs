@@ -50,7 +50,11 @@ public class ModelListDownloader2 : MonoBehaviour
     int TryParse1(string name)
     {
         int ret = 100000;
-        bool bl = int.TryParse(name, out ret);
+        int parsed;
+        if (int.TryParse(name, out parsed))
+        {
+            ret = parsed;
+        }
         return ret * 10000;
     } 
     int TryParse2(string name)
