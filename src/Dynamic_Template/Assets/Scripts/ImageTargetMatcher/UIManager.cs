@@ -56,4 +56,9 @@ public class UIManager : MonoBehaviour
             Config.assetBundle = assetbundle;
         }
     }
+
+    public void OnViewModelClicked()
+    {
+        UnityEngine.SceneManagement.SceneManager.LoadScene("ModelView");
+    }
 }
