@@ -65,6 +65,14 @@ public class AppTests : IDisposable {
         }
     }
 
+    // The server answers 404 to whatever is asked through that setting while the commands run.
+    void Failing(ref string url, params string[] commands) {
+        string good = url;
+        url = good + "/missing";
+        Do(commands);
+        url = good;
+    }
+
     static string Target(string picture) {
         return Path.Combine(AppContext.BaseDirectory, "www/images/image_target", picture);
     }
@@ -134,17 +142,23 @@ public class AppTests : IDisposable {
 
     [Fact]
     public void ArPageShowsModelOfSeenPictureAndHidesPanelWhenLost() {
-        Open("Physics", "Motion", "Gears");
-        Do("camera " + Target("lens.png"), "wait 1");
+        Open("Physics", "Motion");
+        Failing(ref Config.baseImageURL, "click Gears", "wait 1", "back", "wait 1");
+        Do("click Gears", "wait 1", "camera " + Target("lens.png"), "wait 1");
         Assert.Contains("model lens(Clone)", Show());
         Assert.Contains("text Title: Lens\nbutton View", Show());
         Do("camera", "wait 0.5");
         Assert.DoesNotContain("text Title", Show());
+        Failing(ref Config.baseURL, "camera " + Target("gear.png"), "wait 1", "camera", "wait 0.5");
+        Do("camera " + Target("gear.png"), "wait 1");
+        Assert.Contains("model gear(Clone)", Show());
     }
 
     [Fact]
     public void ListPageSortsModelsByWeightAndSwitchesModelOnClick() {
-        Open("Chemistry", "Molecules");
+        Open("Chemistry");
+        Failing(ref Config.baseImageURL, "click Molecules", "wait 1", "back", "wait 1");
+        Do("click Molecules", "wait 1");
         Assert.Contains("button 1-2a-3\nimage Picture: 4x4\nbutton 1-10\nimage Picture: 4x4\nbutton 2\nimage Picture: 4x4\nbutton Intro\nimage Picture: 4x4", Show());
         Do("click 2", "wait 1");
         Assert.Contains("text Title: 2\nbutton View", Show());
@@ -153,15 +167,27 @@ public class AppTests : IDisposable {
         Assert.Contains("text Title: Intro\nbutton View", Show());
         Assert.Contains("model intro(Clone)", Show());
         Assert.DoesNotContain("water", Show());
+        Failing(ref Config.baseURL, "click 1-10", "wait 1");
+        Do("click Intro", "wait 1", "click 1-10", "wait 1");
+        Assert.Contains("model salt(Clone)", Show());
+        server.data["models"][6]["name"] = "1--3";
+        Do("back", "wait 1", "click Molecules", "wait 1");
+        Assert.Contains("button 2\nimage Picture: 4x4\nbutton 1--3", Show());
     }
 
     [Fact]
     public void BundleCacheRecordsDownloadsAgainOnNewVersionAndFallsBackToServer() {
         string assets = Host.dataPath + "/files/assets";
         Open("Chemistry", "Molecules");
-        Do("click 2", "wait 1");
+        Failing(ref Config.baseURL, "click 2", "wait 1");
+        Assert.False(File.Exists(assets + "/chemistry/water"));
+        Assert.Contains("Toast: 缓存不足, 直接从网络上下载并使用", log);
+        Do("back", "wait 1", "click Molecules", "wait 1", "click 2", "wait 1");
         Assert.Equal("{\"assets\":[{\"id\":4,\"file\":\"chemistry/water\",\"version\":1}]}", File.ReadAllText(assets + "/manifest.dat"));
         server.data["models"][3]["version"] = 2;
+        Do("back", "wait 1", "click Molecules", "wait 1");
+        Failing(ref Config.baseURL, "click 2", "wait 1");
+        Assert.Contains("\"version\":1", File.ReadAllText(assets + "/manifest.dat"));
         log.Clear();
         Do("back", "wait 1", "click Molecules", "wait 1", "click 2", "wait 1");
         Assert.Contains("正在下载" + Config.baseURL + "/AssetBundles/Android/chemistry/water到" + assets + "/chemistry/water", log);

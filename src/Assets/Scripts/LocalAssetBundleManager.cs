@@ -61,10 +61,12 @@ public class LocalAssetBundleManager : MonoBehaviour {
                     yield return LoadModelFromInternet(assetBundleName);
                 }
                 //记录要下载的文件的版本信息、ID信息，和文件本身的名称，注意检查是否已经存在这个信息(因为可能存在更新，更新文件的版本号和文件名称)
-                theAsset.version = version;
-                theAsset.file = assetBundleName;
-                //将记录信息写入本地记录文件
-                SaveAssetListToFile();
+                if (flag_DownloadModel) {
+                    theAsset.version = version;
+                    theAsset.file = assetBundleName;
+                    //将记录信息写入本地记录文件
+                    SaveAssetListToFile();
+                }
                 theAsset.assetbundle = bundle;
             } else {
                 yield return LoadModelFromLocal(assetBundleName);//从本地加载AssetBundle
@@ -93,6 +95,8 @@ public class LocalAssetBundleManager : MonoBehaviour {
                 SaveAssetListToFile();
                 item.assetbundle = bundle;
 
+            } else {
+                yield return LoadModelFromInternet(assetBundleName);
             }
         }
     }
@@ -114,6 +118,7 @@ public class LocalAssetBundleManager : MonoBehaviour {
         if (!Directory.Exists(assetFolder + "/" + penultimate)) {
             Directory.CreateDirectory(assetFolder + "/" + penultimate);
         }
+        flag_DownloadModel = true;
 
         string internetfrom = Config.baseURL + "/AssetBundles/Android/" + penultimate + "/" + GetLastPartOfPath(penultimate);
         string localto = assetFolder + "/" + penultimate + "/" + GetLastPartOfPath(penultimate);
@@ -135,9 +140,6 @@ public class LocalAssetBundleManager : MonoBehaviour {
         localto = assetFolder + "/" + penultimate + "/" + last + ".manifest";
         Debug.Log("正在下载" + internetfrom + "到" + localto);
         yield return DownloadFile(internetfrom, localto);
-
-
-        flag_DownloadModel = true;
     }
 
     IEnumerator DownloadFile(string internet, string local) {
@@ -147,6 +149,11 @@ public class LocalAssetBundleManager : MonoBehaviour {
         }
         WWW www = new WWW(internet);
         yield return www;
+        if (www.error != null) {
+            Debug.Log(www.error);
+            flag_DownloadModel = false;
+            yield break;
+        }
         File.WriteAllBytes(local, www.bytes);
     }
 

@@ -65,7 +65,9 @@ public class ModelImageTargetBehaviour : ImageTargetBehaviour {
         state = State.Downloading;
         yield return LocalAssetBundleManager._instance.GetModel(assetBundleName, modelId, version);
         try {
-            Destroy(transform.GetChild(0).gameObject);
+            if (transform.childCount > 0) {
+                Destroy(transform.GetChild(0).gameObject);
+            }
             bundle = LocalAssetBundleManager._instance.bundle;
             obj = bundle.LoadAsset<GameObject>(GetLastPartOfPath() + ".prefab");
             state = State.Downloaded;
@@ -74,6 +76,7 @@ public class ModelImageTargetBehaviour : ImageTargetBehaviour {
                 UIManager._instance.OnModelDownloadComplete(modelId, bundle);
             }
         } catch (System.Exception e) {
+            state = State.NotDownloaded;
             Config.Toast(e.Message, true);
         }
 

@@ -71,7 +71,8 @@ public class ModelImageTargetBehaviour2 : MonoBehaviour
         yield return LocalAssetBundleManager._instance.GetModel(assetBundleName, modelId, version);
         try
         {
-            Destroy(transform.GetChild(0).gameObject);
+            if (transform.childCount > 0)
+                Destroy(transform.GetChild(0).gameObject);
             bundle = LocalAssetBundleManager._instance.bundle;
             obj = bundle.LoadAsset<GameObject>(GetLastPartOfPath() + ".prefab");
             state = State.Downloaded;
@@ -83,6 +84,7 @@ public class ModelImageTargetBehaviour2 : MonoBehaviour
         }
         catch (System.Exception e)
         {
+            state = State.NotDownloaded;
             Config.Toast(e.Message, false);
             Debug.Log(e);
         }

@@ -128,6 +128,11 @@ public class ModelListDownloader : MonoBehaviour
         string imgPath = Config.baseImageURL + "/image_target" + "/" + image_target_name;
         WWW www = new WWW(imgPath);
         yield return www;
+        if (www.error != null)
+        {
+            Debug.LogError(www.error);
+            yield break;
+        }
         string filePath = cacheDir + "/" + BookItem.fakeHash(image_target_name.Replace('/', '1'));
         System.IO.File.WriteAllBytes(filePath, www.texture.EncodeToPNG());
         targetBehaviour.SetupWithImage(filePath, EasyAR.StorageType.Absolute, "haha^_^", new Vector2());

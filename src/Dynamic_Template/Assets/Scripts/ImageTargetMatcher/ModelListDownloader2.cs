@@ -65,7 +65,7 @@ public class ModelListDownloader2 : MonoBehaviour
         {
             return ret * 100;
         }
-        if (name[name.Length - 1] >= 'a' && name[name.Length - 1] <= 'i')
+        if (name.Length > 0 && name[name.Length - 1] >= 'a' && name[name.Length - 1] <= 'i')
         {
             return TryParse2(name.Substring(0, name.Length - 1)) + ((int)name[name.Length - 1] - 'a');
         }
@@ -166,6 +166,11 @@ public class ModelListDownloader2 : MonoBehaviour
         string imgPath = Config.baseImageURL +"/thumbnail"+ "/" + image_target_name;
         WWW www = new WWW(imgPath);
         yield return www;
+        if (www.error != null)
+        {
+            Debug.LogError(www.error);
+            yield break;
+        }
         string filePath = cacheDir + "/" + BookItem.fakeHash(image_target_name.Replace('/', '1'));
         System.IO.File.WriteAllBytes(filePath, www.texture.EncodeToPNG());
         modelItemUI.SetupWithImage(filePath);
