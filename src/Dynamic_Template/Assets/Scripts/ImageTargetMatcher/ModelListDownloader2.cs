@@ -47,7 +47,7 @@ public class ModelListDownloader2 : MonoBehaviour
         }
     }
 
-    int TryParse1(string name)
+    int FirstPartWeight(string name)
     {
         int ret = 100000;
         int parsed;
@@ -57,25 +57,23 @@ public class ModelListDownloader2 : MonoBehaviour
         }
         return ret * 10000;
     } 
-    int TryParse2(string name)
+    int SecondPartWeight(string name)
     {
         int ret = 0;
-        bool bl = int.TryParse(name, out ret);
-        if (bl)
+        if (int.TryParse(name, out ret))
         {
             return ret * 100;
         }
         if (name.Length > 0 && name[name.Length - 1] >= 'a' && name[name.Length - 1] <= 'i')
         {
-            return TryParse2(name.Substring(0, name.Length - 1)) + ((int)name[name.Length - 1] - 'a');
+            return SecondPartWeight(name.Substring(0, name.Length - 1)) + (name[name.Length - 1] - 'a');
         }
         return 9999;
     }
-    int TryParse3(string name)
+    int ThirdPartWeight(string name)
     {
         int ret = 0;
-        bool bl = int.TryParse(name, out ret);
-        if (bl)
+        if (int.TryParse(name, out ret))
         {
             return ret;
         }
@@ -92,21 +90,21 @@ public class ModelListDownloader2 : MonoBehaviour
             string[] arr = list.models[i].name.Split('-');
             if(arr.Length >= 3)
             {
-                int first = TryParse1(arr[0]);
-                int second = TryParse2(arr[1]);
-                int third = TryParse3(arr[2]);
+                int first = FirstPartWeight(arr[0]);
+                int second = SecondPartWeight(arr[1]);
+                int third = ThirdPartWeight(arr[2]);
                 list.models[i].weight = first + second + third;
             }
             if (arr.Length == 2)
             {
-                int first = TryParse1(arr[0]);
-                int second = TryParse2(arr[1]);
+                int first = FirstPartWeight(arr[0]);
+                int second = SecondPartWeight(arr[1]);
                 list.models[i].weight = first + second;
             }
 
             else if (arr.Length == 1)
             {
-                list.models[i].weight = TryParse1(arr[0]);
+                list.models[i].weight = FirstPartWeight(arr[0]);
             }
             else if (name.Length == 0)
             {
