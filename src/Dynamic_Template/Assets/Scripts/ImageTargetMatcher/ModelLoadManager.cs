@@ -19,8 +19,7 @@ public class ModelLoadManager : MonoBehaviour
     /// </summary>
     private void InstantiateObject()
     {
-        AssetBundle ab = Config.assetBundle;
-        GameObject go = ab.LoadAsset<GameObject>(GetLastPartOfPath(Config.assetBundleName) + ".prefab");
+        GameObject go = Config.assetBundle.LoadAsset<GameObject>(GetLastPartOfPath(Config.assetBundleName) + ".prefab");
         go = Instantiate(go, transform);
 
         go.AddComponent<LeanScale>();

@@ -30,7 +30,7 @@ public class ModelTransform : MonoBehaviour
     {
         limitY = (int)(Screen.height * .2);
         limitX = (int)(Screen.width * .88);
-        childTransform = transform.GetChild(0).transform;
+        childTransform = transform.GetChild(0);
     }
     void Update()
     {
@@ -62,8 +62,7 @@ public class ModelTransform : MonoBehaviour
         MeshFilter meshFilter = childTransform.GetComponent<MeshFilter>();
         if(meshFilter != null)
         {
-            Mesh mh = meshFilter.mesh;
-            Vector3 size = mh.bounds.size;
+            Vector3 size = meshFilter.mesh.bounds.size;
 
             float scaleX = 0.8f / size.x;
             float scaleY = 1.2f / size.y;

@@ -124,8 +124,7 @@ public class SplashImageLoader : MonoBehaviour
 
         Texture2D t2d = new Texture2D(1920, 1080);
         t2d.LoadImage(imgByte);
-        Sprite s2d = Sprite.Create(t2d, new Rect(0.0f, 0.0f, t2d.width, t2d.height), Vector2.zero);
-        return s2d;
+        return Sprite.Create(t2d, new Rect(0.0f, 0.0f, t2d.width, t2d.height), Vector2.zero);
     }
     private bool isFirstLaunch()
     {
